@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -60,8 +61,13 @@ namespace AmmoNumbers.Tests
         public static Func<string, GameObject> OpenMenu(string name)
         {
             GameObject menu = Unbound.OpenMenu(name);
-            return label => Enumerable.Range(0, menu.transform.childCount).Select(i => menu.transform.GetChild(i).gameObject)
-                                      .FirstOrDefault(w => w.GetComponent<TextMeshProUGUI>().text.StartsWith(label));
+            return label => Widgets(menu).FirstOrDefault(w => w.GetComponent<TextMeshProUGUI>().text.StartsWith(label));
+        }
+
+        /// <summary>A menu's widgets in the order they were made.</summary>
+        public static IEnumerable<GameObject> Widgets(GameObject menu)
+        {
+            return Enumerable.Range(0, menu.transform.childCount).Select(i => menu.transform.GetChild(i).gameObject);
         }
 
         public static string Hex(Color color)

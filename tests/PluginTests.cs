@@ -144,8 +144,7 @@ namespace AmmoNumbers.Tests
             Assert.Equal("#00FF00", Game.Hex(health.color));
 
             // TooMuchHUD's own settings, then AmmoNumbers' once, with the three extra colours.
-            GameObject menu = Unbound.OpenMenu("TooMuchHUD");
-            string[] labels = Enumerable.Range(0, menu.transform.childCount).Select(i => menu.transform.GetChild(i).GetComponent<TextMeshProUGUI>().text).ToArray();
+            string[] labels = Game.Widgets(Unbound.OpenMenu("TooMuchHUD")).Select(w => w.GetComponent<TextMeshProUGUI>().text).ToArray();
             Assert.Equal((1, 10, 1), (labels.Count(l => l == "SHOW HEALTH NUMBERS"), Array.IndexOf(labels, "AMMO NUMBER"), labels.Count(l => l.StartsWith("HEALTH NUMBERS:"))));
         }
 
