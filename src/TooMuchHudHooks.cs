@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using BepInEx.Logging;
 using HarmonyLib;
 using TMPro;
@@ -17,7 +18,7 @@ namespace AmmoNumbers
         private static Type healthType;
 
         /// <summary>That component's field holding the last drawn health.</summary>
-        private static System.Reflection.FieldInfo lastHealthField;
+        private static FieldInfo lastHealthField;
 
         /// <summary>
         /// Hooks the three; true when TooMuchHUD's settings menu takes ours nested.
@@ -30,7 +31,7 @@ namespace AmmoNumbers
             {
                 // AccessTools returns null when the type or method is not found, so the hook is
                 // then skipped without an exception.
-                System.Reflection.MethodInfo setup = AccessTools.Method(
+                MethodInfo setup = AccessTools.Method(
                     AccessTools.TypeByName("TooMuchHUD.HUDText"),
                     "Setup");
                 if (setup != null)
@@ -47,7 +48,7 @@ namespace AmmoNumbers
             try
             {
                 healthType = AccessTools.TypeByName("TooMuchHUD.HealthBarText");
-                System.Reflection.MethodInfo update = AccessTools.Method(healthType, "Update");
+                MethodInfo update = AccessTools.Method(healthType, "Update");
                 if (update != null)
                 {
                     harmony.Patch(update, postfix: new HarmonyMethod(typeof(TooMuchHudHooks), nameof(HealthPostfix)));
@@ -64,7 +65,7 @@ namespace AmmoNumbers
 
             try
             {
-                System.Reflection.MethodInfo menu = AccessTools.Method(
+                MethodInfo menu = AccessTools.Method(
                     AccessTools.TypeByName("TooMuchHUD.StatusHUDMod"),
                     "CreateSettingsMenu");
                 if (menu != null)
