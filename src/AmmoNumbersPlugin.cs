@@ -384,14 +384,14 @@ namespace AmmoNumbers
                     // Unity's null check also skips widgets destroyed since the menu was built.
                     if (pair.Value != null)
                     {
-                        pair.Value.value = (float)pair.Key.BoxedValue;
+                        pair.Value.value = pair.Key.Value;
                     }
                 }
                 foreach (KeyValuePair<ConfigEntry<bool>, Toggle> pair in toggles)
                 {
                     if (pair.Value != null)
                     {
-                        pair.Value.isOn = (bool)pair.Key.BoxedValue;
+                        pair.Value.isOn = pair.Key.Value;
                     }
                 }
             });
