@@ -13,7 +13,7 @@ namespace AmmoNumbers
 {
     [BepInPlugin(Guid, Name, Version)]
     [BepInDependency("com.willis.rounds.unbound", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("com.Xomik.TooMuchHUD", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(TooMuchHudGuid, BepInDependency.DependencyFlags.SoftDependency)]
     [BepInProcess("Rounds.exe")]
     public class AmmoNumbersPlugin : BaseUnityPlugin
     {
@@ -21,8 +21,7 @@ namespace AmmoNumbers
         public const string Name = "AmmoNumbers";
         public const string Version = "1.3.0";
         /// <summary>
-        /// Must match the soft dependency above; it is the key looked up in the chainloader's
-        /// plugin list.
+        /// The soft dependency above, and the key looked up in the chainloader's plugin list.
         /// </summary>
         internal const string TooMuchHudGuid = "com.Xomik.TooMuchHUD";
 
