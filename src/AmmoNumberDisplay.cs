@@ -54,7 +54,7 @@ namespace AmmoNumbers
             {
                 appliedVersion = AmmoNumbersPlugin.SettingsVersion;
                 ammo.ammoBlocks.gameObject.SetActive(!AmmoNumbersPlugin.HideBlocks.Value);
-                number.fontSize = AmmoNumbersPlugin.FontSize.Value * 2f * blockHeight;
+                number.fontSize = AmmoNumbersPlugin.TextScale.Value * 2f * blockHeight;
                 number.transform.localPosition = blocksAt + new Vector3(AmmoNumbersPlugin.OffsetX.Value * blockWidth, AmmoNumbersPlugin.OffsetY.Value * blockHeight, 0f);
             }
             int current = CurrentAmmo(ammo);

@@ -27,7 +27,7 @@ namespace AmmoNumbers
 
         internal static ConfigEntry<bool> HideBlocks;
         internal static ConfigEntry<bool> ShowMax;
-        internal static ConfigEntry<float> FontSize;
+        internal static ConfigEntry<float> TextScale;
         internal static ConfigEntry<float> OffsetY;
         internal static ConfigEntry<float> OffsetX;
         internal static ConfigEntry<Color> EmptyColor;
@@ -72,7 +72,7 @@ namespace AmmoNumbers
             HideBlocks = Config.Bind("Display", "HideBlocks", true, "Hide the vanilla ammo blocks.");
             ShowMax = Config.Bind("Display", "ShowMax", false, "Show max ammo, e.g. 12 / 30 instead of 12.");
             CountDownStep = Config.Bind("Display", "CountDownStep", 0.06f, "Seconds per tick when the number counts down (lower = faster).");
-            FontSize = Config.Bind("Display", "TextScale", 1.7f, "Size of the number. 1 = about twice the height of one vanilla ammo block.");
+            TextScale = Config.Bind("Display", "TextScale", 1.7f, "Size of the number. 1 = about twice the height of one vanilla ammo block.");
             OffsetY = Config.Bind("Display", "NumberUpDown", 0.6f, "Move the number up (+) or down (-) from where the ammo blocks sat, in ammo-block heights.");
             OffsetX = Config.Bind("Display", "NumberLeftRight", 0f, "Move the number left (-) or right (+), in ammo-block widths.");
             HideWhenEmpty = Config.Bind("Display", "HideWhenEmpty", true, "Never show 0: the number disappears after your last bullet, leaving only the reload ring.");
@@ -162,7 +162,7 @@ namespace AmmoNumbers
             }
             // Each moves only from the earlier default. For example, TextScale 1 becomes 1.7,
             // NumberUpDown 0 becomes 0.6, and DamageNumbers Default becomes #FF3B30.
-            MoveFromOldDefault(FontSize, 1f);
+            MoveFromOldDefault(TextScale, 1f);
             MoveFromOldDefault(OffsetY, 0f);
             MoveFromOldDefault(DamageColor, "Default");
 
@@ -348,7 +348,7 @@ namespace AmmoNumbers
                 MenuHandler.CreateText(Name, menu, out _, 60);
             }
             MenuHandler.CreateText(" ", menu, out _, 20);
-            AddSlider("Ammo Text Size", menu, 0.2f, 3f, FontSize);
+            AddSlider("Ammo Text Size", menu, 0.2f, 3f, TextScale);
             AddSlider("Ammo Up / Down", menu, -4f, 4f, OffsetY);
             AddSlider("Ammo Left / Right", menu, -8f, 8f, OffsetX);
             AddSlider("Ammo Seconds Per Tick", menu, 0.01f, 0.25f, CountDownStep);
@@ -371,7 +371,7 @@ namespace AmmoNumbers
             MenuHandler.CreateButton("Reset Ammo Number Settings", menu, () =>
             {
                 // The colour settings are not in this list, so a reset keeps them.
-                foreach (ConfigEntryBase entry in new ConfigEntryBase[] { FontSize, OffsetY, OffsetX,
+                foreach (ConfigEntryBase entry in new ConfigEntryBase[] { TextScale, OffsetY, OffsetX,
                                                                           CountDownStep, HideBlocks, ShowMax, HideWhenEmpty, Animate })
                 {
                     entry.BoxedValue = entry.DefaultValue;

@@ -34,11 +34,11 @@ namespace AmmoNumbers.Tests
             File.WriteAllText(Path.Combine(config, AmmoNumbersPlugin.Guid + ".cfg"),
                               "[Display]\nTextScale = 1\nNumberUpDown = 0.5\n[Colors]\nDamageNumbers = Default\n");
             Game.Start(false, config);
-            Assert.Equal((1.7f, 0.5f, "#FF3B30"), (AmmoNumbersPlugin.FontSize.Value, AmmoNumbersPlugin.OffsetY.Value, AmmoNumbersPlugin.DamageColor.Value));
+            Assert.Equal((1.7f, 0.5f, "#FF3B30"), (AmmoNumbersPlugin.TextScale.Value, AmmoNumbersPlugin.OffsetY.Value, AmmoNumbersPlugin.DamageColor.Value));
             Assert.Contains("StarterSettingsApplied = 1", ConfigText(AmmoNumbersPlugin.Guid));
-            AmmoNumbersPlugin.FontSize.Value = 1f;
+            AmmoNumbersPlugin.TextScale.Value = 1f;
             Game.Start(false, config);
-            Assert.Equal(1f, AmmoNumbersPlugin.FontSize.Value);
+            Assert.Equal(1f, AmmoNumbersPlugin.TextScale.Value);
         }
 
         [Fact]
@@ -69,7 +69,7 @@ namespace AmmoNumbers.Tests
             AmmoNumbersPlugin.ShowMax.Value = true;
             AmmoNumbersPlugin.AmmoColor.Value = "blue";
             AmmoNumbersPlugin.HideBlocks.Value = false;
-            AmmoNumbersPlugin.FontSize.Value = 1f;
+            AmmoNumbersPlugin.TextScale.Value = 1f;
             AmmoNumbersPlugin.OffsetY.Value = 2f;
             FrameLoop.Step(1f / 60f);
             Assert.Equal(("3 / 3", "#3B82F6", true), (number.text, Game.Hex(number.color), gun.ammoBlocks.gameObject.activeSelf));
@@ -99,14 +99,14 @@ namespace AmmoNumbers.Tests
             size.value = 2.5f;
             showMax.isOn = true;
             colour.GetComponent<Button>().onClick.Invoke();
-            Assert.Equal((2.5f, true, "#FF3B30"), (AmmoNumbersPlugin.FontSize.Value, AmmoNumbersPlugin.ShowMax.Value, AmmoNumbersPlugin.AmmoColor.Value));
+            Assert.Equal((2.5f, true, "#FF3B30"), (AmmoNumbersPlugin.TextScale.Value, AmmoNumbersPlugin.ShowMax.Value, AmmoNumbersPlugin.AmmoColor.Value));
             Assert.Equal("AMMO NUMBER: <color=#FF3B30>RED</color>", colour.GetComponent<TextMeshProUGUI>().text);
             Assert.Contains("TextScale = 2.5", ConfigText(AmmoNumbersPlugin.Guid));
             Assert.Null(widget("DAMAGE NUMBERS"));
 
             widget("RESET").GetComponent<Button>().onClick.Invoke();
             Assert.Equal((1.7f, 1.7f, false, false, "#FF3B30"),
-                         (AmmoNumbersPlugin.FontSize.Value, size.value, AmmoNumbersPlugin.ShowMax.Value, showMax.isOn, AmmoNumbersPlugin.AmmoColor.Value));
+                         (AmmoNumbersPlugin.TextScale.Value, size.value, AmmoNumbersPlugin.ShowMax.Value, showMax.isOn, AmmoNumbersPlugin.AmmoColor.Value));
         }
 
         [Fact]
