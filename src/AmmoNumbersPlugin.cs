@@ -41,7 +41,7 @@ namespace AmmoNumbers
         /// <summary>
         /// Holds 0 until the starter pass has run, then 1; only compared against 1.
         /// </summary>
-        private static ConfigEntry<int> StarterSettings;
+        private static ConfigEntry<int> StarterSettingsApplied;
 
         /// <summary>Goes up on every setting change.</summary>
         internal static int SettingsVersion;
@@ -83,7 +83,7 @@ namespace AmmoNumbers
             DamageColor = Config.Bind("Colors", "DamageNumbers", "#FF3B30", "Colour of TooMuchHUD's floating damage numbers. Default = TooMuchHUD's own colours. Use Default, or a hex colour such as #FF3B30.");
             HealColor = Config.Bind("Colors", "HealingNumbers", "Default", "Colour of TooMuchHUD's floating healing numbers. Default = TooMuchHUD's own colours. Use Default, or a hex colour such as #FF3B30.");
             HealthColor = Config.Bind("Colors", "HealthNumbers", "Default", "Colour of TooMuchHUD's health numbers above players. Default = red to green by health. Use Default, or a hex colour such as #FF3B30.");
-            StarterSettings = Config.Bind("Internal", "StarterSettingsApplied", 0, "AmmoNumbers sets this after applying its starter settings once. Leave it alone.");
+            StarterSettingsApplied = Config.Bind("Internal", "StarterSettingsApplied", 0, "AmmoNumbers sets this after applying its starter settings once. Leave it alone.");
 
             // Fires for every entry in this config file, including the internal starter flag, so
             // each change recomputes all four overrides.
@@ -156,7 +156,7 @@ namespace AmmoNumbers
         {
             // Any value of 1 or more counts as done, so the pass runs at most once per config
             // file.
-            if (StarterSettings.Value >= 1)
+            if (StarterSettingsApplied.Value >= 1)
             {
                 return;
             }
@@ -211,7 +211,7 @@ namespace AmmoNumbers
             }
             // Set even when TooMuchHUD was missing or some entries failed, so nothing is retried
             // later.
-            StarterSettings.Value = 1;
+            StarterSettingsApplied.Value = 1;
             Logger.LogInfo($"Starter settings applied ({set} TooMuchHUD settings set).");
         }
 
