@@ -159,7 +159,7 @@ namespace UnityEngine
 
         private static List<MonoBehaviour> Live()
         {
-            return GameObject.All.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+            return Object.FindObjectsOfType(typeof(MonoBehaviour)).Cast<MonoBehaviour>().ToList();
         }
     }
 
